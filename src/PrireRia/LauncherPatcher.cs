@@ -10,7 +10,7 @@ namespace PrireRia
     public class LauncherPatcher
     {
         public static readonly bool USE_CUSTOM_TEMP_FOLDER = true;
-        public static readonly string CUSTOM_TEMP_FOLDER = Directory.GetCurrentDirectory() + "\\" + "_temp";
+        public static readonly string CUSTOM_TEMP_FOLDER = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + "_temp";
         public static readonly bool CUSTOM_TEMP_FOLDER_IS_HIDDEN = true;
         public static readonly string TEMP_POSTFIX = ".tmp";
 
@@ -72,7 +72,7 @@ namespace PrireRia
         {
             if (File.Exists(srcFile))
             {
-                string tempFile = LauncherPatcher.GetOrCreateTempFolder() + "\\" + Path.GetFileName(srcFile);
+                string tempFile = LauncherPatcher.GetOrCreateTempFolder() + Path.DirectorySeparatorChar + Path.GetFileName(srcFile);
 
                 if (File.Exists(tempFile))
                     File.Delete(tempFile);
@@ -124,11 +124,11 @@ namespace PrireRia
             {
                 using (SevenZipExtractor extractor = (archivePassword != null) ? new SevenZipExtractor(zipStream, archivePassword) : new SevenZipExtractor(zipStream))
                 {
-                    string extractRoot = Path.GetFullPath(extractPath + "\\");
+                    string extractRoot = Path.GetFullPath(extractPath + Path.DirectorySeparatorChar);
 
                     foreach (ArchiveFileInfo file in extractor.ArchiveFileData)
                     {
-                        string dstFile = extractPath + "\\" + file.FileName;
+                        string dstFile = extractPath + Path.DirectorySeparatorChar + file.FileName;
 
                         if (!Path.GetFullPath(dstFile).StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
                         {

@@ -54,7 +54,7 @@ namespace ZaldeVik {
                     if(launcherManifest != null) {
                         Console.WriteLine( "PRIVARO Launcher Manifest retrieved..." );
 
-                        string launcherPath = Environment.CurrentDirectory + "\\" + PrireRiaEXE;
+                        string launcherPath = Environment.CurrentDirectory + Path.DirectorySeparatorChar + PrireRiaEXE;
 
                         string? currentLauncher = null;
 
@@ -116,19 +116,19 @@ namespace ZaldeVik {
 
                             // A status not listed here prints nothing.
                             switch(status) {
-                                case LauncherPatcher.DOWNLOAD_FAIL:
+                                case LauncherPatcher.INSTALL_CODE_DOWNLOAD_FAILED:
                                     Console.WriteLine( "# ERROR: Failed to download the PRIVARO Launcher update! Make sure your AV/Firewall isn't blocking it, or contact the PRIVARO team about this." );
                                     break;
-                                case LauncherPatcher.INSTALL_REQUIRED:
+                                case LauncherPatcher.INSTALL_CODE_DEPLOY_FAILED:
                                     Console.WriteLine( "# ERROR: PRIVARO Update was retrieved but failed to install! Please try to manually reinstall the PRIVARO Launcher.");
                                     break;
-                                case LauncherPatcher.SUCCESS_WITH_WARNING:
+                                case LauncherPatcher.INSTALL_CODE_DEPLOY_PARTIAL:
                                     Console.WriteLine( "# WARNING: PRIVARO Launcher Update was installed with errors! We recommend to reinstall the PRIVARO Launcher manually." );
                                     break;
-                                case LauncherPatcher.SUCCESS:
+                                case LauncherPatcher.INSTALL_CODE_DEPLOY_SUCCESS:
                                     Console.WriteLine( "# SUCCESS: PRIVARO Launcher update successfully installed. You may close this window now." );
                                     break;
-                                case LauncherPatcher.INVALID_PASSWORD:
+                                case LauncherPatcher.INSTALL_CODE_DEPLOY_INVALID_PASS:
                                     Console.WriteLine( "# ERROR: Invalid password!" );
                                     break;
                             }
@@ -152,7 +152,7 @@ namespace ZaldeVik {
             if( runLauncher != null) {
                 // The launcher to run is resolved against the working directory and may differ
                 // from PrireRia.exe.
-                string launcherPath = Directory.GetCurrentDirectory() + "\\" + runLauncher;
+                string launcherPath = Directory.GetCurrentDirectory() + Path.DirectorySeparatorChar + runLauncher;
                 if( File.Exists( launcherPath ) ) {
                     Console.WriteLine( "Starting PRIVARO Launcher... " + launcherPath );
 
