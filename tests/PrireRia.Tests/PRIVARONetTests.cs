@@ -10,6 +10,9 @@ using Xunit;
 namespace PrireRia.Tests {
     // Serves a folder over HTTP on 127.0.0.1 as PRIVARO Net; PRIVARO_NET_URL points at it.
     public class PRIVARONetTests : IDisposable {
+        // Resource info of a net that keeps its manifest and archives at its root.
+        private const string Resources = """{"launcherManifest": "manifest.json", "launcherFolder": ""}""";
+
         private readonly HttpListener listener = new HttpListener();
         private readonly string url = "http://127.0.0.1:" + FreePort() + "/";
         private readonly string install = Directory.CreateTempSubdirectory().FullName;
@@ -53,7 +56,7 @@ namespace PrireRia.Tests {
         // A net whose manifest names one release, 2.0, in the given file; encrypted.7z is there.
         private void ServeRelease( string file, bool encrypted ) {
             served = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText( Path.Combine( served, "resources.json" ), """{"launcherManifest": "manifest.json", "launcherFolder": ""}""" );
+            File.WriteAllText( Path.Combine( served, "resources.json" ), Resources );
             File.WriteAllText( Path.Combine( served, "manifest.json" ),
                 $$"""{"latestLauncher": "2.0", "launcherVersions": [{"version": "2.0", "file": "{{file}}", "encrypted": {{( encrypted ? "true" : "false" )}}}]}""" );
             File.Copy( Path.Combine( AppContext.BaseDirectory, "data", "encrypted.7z" ), Path.Combine( served, "encrypted.7z" ) );
@@ -105,7 +108,7 @@ namespace PrireRia.Tests {
             Assert.False( net.isOffline );
             Assert.Null( net.GetResourceInfo() );
 
-            File.WriteAllText( Path.Combine( served, "resources.json" ), """{"launcherManifest": "manifest.json", "launcherFolder": ""}""" );
+            File.WriteAllText( Path.Combine( served, "resources.json" ), Resources );
             Assert.Null( LauncherBoot.LoadLauncherManifest( LauncherBoot.LoadPRIVARONet( false ) ) );
         }
 
