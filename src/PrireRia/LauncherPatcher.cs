@@ -163,7 +163,8 @@ namespace PrireRia
                         {
                             string tempFile = dstFile + TEMP_POSTFIX;
 
-                            RenameFile(dstFile, tempFile, true);
+                            if (File.Exists(dstFile))
+                                RenameFile(dstFile, tempFile, true);
                             MoveFileToTemp(tempFile);
 
                             try
@@ -215,8 +216,8 @@ namespace PrireRia
                             {
                                 try
                                 {
-                                    downloadTask.Result.CopyTo(memStream);
-                                    downloadTask.Result.Close();
+                                    using (Stream downloadStream = downloadTask.Result)
+                                        downloadStream.CopyTo(memStream);
                                 }
                                 catch (Exception ex)
                                 {

@@ -53,13 +53,14 @@ namespace PrireRia.Tests {
             }
         }
 
-        // A net whose manifest names one release, 2.0, in the given file; encrypted.7z is there.
+        // A net whose manifest names one release, 2.0, in the given file; the archives in data/ are there.
         private void ServeRelease( string file, bool encrypted ) {
             served = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText( Path.Combine( served, "resources.json" ), Resources );
             File.WriteAllText( Path.Combine( served, "manifest.json" ),
                 $$"""{"latestLauncher": "2.0", "launcherVersions": [{"version": "2.0", "file": "{{file}}", "encrypted": {{( encrypted ? "true" : "false" )}}}]}""" );
-            File.Copy( Path.Combine( AppContext.BaseDirectory, "data", "encrypted.7z" ), Path.Combine( served, "encrypted.7z" ) );
+            foreach( string archive in Directory.GetFiles( Path.Combine( AppContext.BaseDirectory, "data" ) ) )
+                File.Copy( archive, Path.Combine( served, Path.GetFileName( archive ) ) );
         }
 
         // Joined as Program.cs joins them.
@@ -85,6 +86,14 @@ namespace PrireRia.Tests {
 
             Console.SetIn( new StringReader( "wrong\n" ) );
             Assert.Equal( LauncherPatcher.INSTALL_CODE_DEPLOY_INVALID_PASS, Update( Directory.CreateTempSubdirectory().FullName ) );
+        }
+
+        [Fact]
+        public void UpdateLauncher_ReportsAFileInAFolderWithoutEntryAsPartial() {
+            // Holds data/notes.txt but no entry for data/.
+            ServeRelease( "no-folder-entry.7z", false );
+
+            Assert.Equal( LauncherPatcher.INSTALL_CODE_DEPLOY_PARTIAL, Update( install ) );
         }
 
         [Fact]
