@@ -2,8 +2,6 @@ using SevenZip;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices.Marshalling;
-using System.Text.Json;
 using PrireRia;
 
 
@@ -42,7 +40,7 @@ namespace ZaldeVik {
 
             // 7z.dll is loaded from the working directory, not the executable's folder. This must
             // run before any archive is extracted.
-            SevenZipBase.SetLibraryPath( @Directory.GetCurrentDirectory() + @"\7z.dll" );
+            SevenZipBase.SetLibraryPath( Directory.GetCurrentDirectory() + @"\7z.dll" );
             // Clears leftovers from an earlier run before downloading, so old files can't mix with
             // the new update.
             LauncherPatcher.DeleteTempFolder();
