@@ -27,7 +27,7 @@ namespace PrireRia
                 if (Directory.Exists(LauncherPatcher.CUSTOM_TEMP_FOLDER))
                     return LauncherPatcher.CUSTOM_TEMP_FOLDER;
 
-                _ = Directory.CreateDirectory(LauncherPatcher.CUSTOM_TEMP_FOLDER);
+                Directory.CreateDirectory(LauncherPatcher.CUSTOM_TEMP_FOLDER);
 
                 if (LauncherPatcher.CUSTOM_TEMP_FOLDER_IS_HIDDEN)
                     File.SetAttributes(LauncherPatcher.CUSTOM_TEMP_FOLDER, File.GetAttributes(LauncherPatcher.CUSTOM_TEMP_FOLDER) | FileAttributes.Hidden);
@@ -83,11 +83,11 @@ namespace PrireRia
             return false;
         }
 
-        public static bool IsArchiveEncrypted(string archiveDir)
+        public static bool IsArchiveEncrypted(string archivePath)
         {
-            if (File.Exists(archiveDir))
+            if (File.Exists(archivePath))
             {
-                using (SevenZipExtractor extractor = new SevenZipExtractor(archiveDir))
+                using (SevenZipExtractor extractor = new SevenZipExtractor(archivePath))
                 {
                     return !extractor.Check(); //If Check fails, we need a password
                 }
@@ -96,11 +96,11 @@ namespace PrireRia
                 return false;
         }
 
-        public static bool CheckArchive(string archiveDir, string password)
+        public static bool CheckArchive(string archivePath, string password)
         {
-            if (File.Exists(archiveDir))
+            if (File.Exists(archivePath))
             {
-                using (SevenZipExtractor extractor = (password != null) ? new SevenZipExtractor(archiveDir, password) : new SevenZipExtractor(archiveDir))
+                using (SevenZipExtractor extractor = (password != null) ? new SevenZipExtractor(archivePath, password) : new SevenZipExtractor(archivePath))
                 {
                     return extractor.Check();
                 }
@@ -109,7 +109,7 @@ namespace PrireRia
                 return false;
         }
 
-        protected static int deployPatch(Stream zipStream, string extractPath, bool IsEncrypted)
+        protected static int deployPatch(Stream archiveStream, string extractPath, bool IsEncrypted)
         {
             string archivePassword = null;
 
@@ -122,7 +122,7 @@ namespace PrireRia
             bool hasErrors = false;
             try
             {
-                using (SevenZipExtractor extractor = (archivePassword != null) ? new SevenZipExtractor(zipStream, archivePassword) : new SevenZipExtractor(zipStream))
+                using (SevenZipExtractor extractor = (archivePassword != null) ? new SevenZipExtractor(archiveStream, archivePassword) : new SevenZipExtractor(archiveStream))
                 {
                     string extractRoot = Path.GetFullPath(extractPath + Path.DirectorySeparatorChar);
 
